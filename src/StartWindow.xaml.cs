@@ -1,0 +1,15 @@
+using MongoDB.Driver;
+using SnippetStore.SnipCollections;
+using SnippetStore.SnipDatabase;
+using System.Windows;
+
+namespace SnippetStore;
+
+public partial class StartWindow : Window
+{
+    public StartWindow()
+    {
+        // Builds the named image and message text blocks declared in StartWindow.xaml.
+        InitializeComponent();
+    }
+}
