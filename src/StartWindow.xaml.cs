@@ -1,5 +1,4 @@
 using MongoDB.Driver;
-using SnippetStore.SnipCollections;
 using SnippetStore.SnipDatabase;
 using System.Windows;
 

@@ -18,7 +18,6 @@ using SnippetStore.Messages;
 using System.Windows.Documents.Serialization;
 using System.Windows.Threading;
 using System.Data.SqlTypes;
-using SnippetStore._Language;
 using MongoDB.Driver;
 
 
@@ -44,9 +43,7 @@ namespace SnippetStore
         public NewSnippet(SnippetDatabase snippet, ObservableCollection<SnipLanguageGroup> snippetTreeData)
         {
             InitializeComponent();
-            // This call is not awaited either. The language list may still be empty when
-            // LoadEditbleDataAsync sets SelectedItem.
-            UpdateLanguages();
+            var languagesLoaded = UpdateLanguages();
             ApplyFontSettingsToRichTextBox();
             if (snippet != null)
             {
@@ -54,6 +51,9 @@ namespace SnippetStore
                 // still loading. _editMode and _editableId are only set after the decompression
                 // finishes, and a Save pressed before that point follows the new-snippet path.
                 LoadEditbleDataAsync(snippet);
+                // The language is selected again once the list has been filled, since an item
+                // that is not in the list cannot be selected.
+                languagesLoaded.ContinueWith(_ => NewSnippetLanguage.SelectedItem = snippet.SnipLanguage, TaskScheduler.FromCurrentSynchronizationContext());
                 this.Title = "Edit snippet - " + snippet.SnipName;
                 
             }

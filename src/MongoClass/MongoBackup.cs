@@ -78,7 +78,7 @@ namespace SnippetStore.MongoClass
         /// Restoring replaces the whole target collection rather than merging into it. The file's
         /// shape decides whether the snippets or the languages are replaced.
         /// </summary>
-        public static async void LoadLocalDataToBson(string fileName)
+        public static async Task LoadLocalDataToBson(string fileName)
         {
             var client = new MongoClient(RegistryManagement.ReadStringRegistryKey("MongoConStringLocal"));
             var database = client.GetDatabase("SnippetStore-wpf-comp");

@@ -1,0 +1,28 @@
+using System.Windows;
+
+namespace SnippetStore;
+
+/// <summary>
+/// Shows the start window as a splash while the main window is created and loads the tree.
+/// </summary>
+public partial class App : Application
+{
+    protected override void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+
+        var startWindow = new StartWindow
+        {
+            SizeToContent = SizeToContent.WidthAndHeight,
+            WindowStartupLocation = WindowStartupLocation.CenterScreen,
+            WindowStyle = WindowStyle.None
+        };
+        startWindow.dialogMessage1.Text = "SnippetStore";
+        startWindow.dialogMessage2.Text = "Loading snippets...";
+        startWindow.Show();
+
+        MainWindow = new MainWindow();
+        startWindow.Close();
+        MainWindow.Show();
+    }
+}
