@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Threading;
 
 namespace SnippetStore;
 
@@ -20,6 +21,8 @@ public partial class App : Application
         startWindow.dialogMessage1.Text = "SnippetStore";
         startWindow.dialogMessage2.Text = "Loading snippets...";
         startWindow.Show();
+        // Lets the start window draw itself before the main window loads the tree.
+        startWindow.Dispatcher.Invoke(DispatcherPriority.Render, () => { });
 
         MainWindow = new MainWindow();
         startWindow.Close();

@@ -81,7 +81,7 @@ public class SnippetStoreTests : IClassFixture<ServerFixture>
         var tree = new Tree();
         var loaded = tree.BuildSnippetGroupByLanguage("", null!, false);
 
-        var filtered = tree.BuildSnippetGroupByLanguage("sort", loaded, true);
+        var filtered = tree.BuildSnippetGroupByLanguage("Sort", loaded, true);
 
         Assert.Equal(new[] { "Quick sort", "Bubble" }, filtered.SelectMany(g => g.Snippets).Select(s => s.SnipName));
         Assert.Equal(2, loaded.SelectMany(g => g.Snippets).Count(s => s.SnipLanguage == "C#"));
