@@ -160,9 +160,12 @@ public class SnippetStoreTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void FontReadersFallBackToArialAndTwelve()
+    public void RegistryReadersFallBackToArialTwelveAndWhite()
     {
         Assert.Equal(("Arial", 12.0), RegistryManagement.ReadEmbeddedFontFamilyType());
+        Assert.Equal((255, 255, 255), RegistryManagement.ReadCodeBoxColor());
+        RegistryManagement.WriteCodeBoxColor((30, 30, 46));
+        Assert.Equal((30, 30, 46), RegistryManagement.ReadCodeBoxColor());
 
         Registry.CurrentUser.CreateSubKey(@"SOFTWARE\SnippetStore-wpf\FontSettings").SetValue("FontSize", "large");
         Assert.Equal(("Arial", 12.0), RegistryManagement.ReadFontFamilyType());
