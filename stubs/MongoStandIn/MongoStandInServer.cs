@@ -89,7 +89,7 @@ public sealed class MongoStandInServer : IDisposable
             }
             catch (Exception)
             {
-                // The client closed the connection.
+                // The client closed the connection, or sent what the stand-in does not read.
             }
         }
     }
