@@ -37,7 +37,7 @@ namespace SnippetStore
         /// Upper bound on the compressed XamlPackage bytes. It matches the progress bar's Maximum
         /// in the XAML, so a bar at full length means the document is at the save limit.
         /// </summary>
-        private int _maxDocumentSize = 16793600;
+        private int _maxDocumentSize = 16777216;
         
         
         public NewSnippet(SnippetDatabase snippet, ObservableCollection<SnipLanguageGroup> snippetTreeData)
@@ -67,11 +67,13 @@ namespace SnippetStore
         private void TimerInit()
         {
 
-            // The timer is created locally and is never stopped. Each tick recompresses the whole
-            // document to refresh progSize, so the cost of a tick grows with the document size.
+            // The timer is created locally and is stopped when the window closes. Each tick
+            // recompresses the whole document to refresh progSize, so the cost of a tick grows
+            // with the document size.
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(15);
             timer.Tick += Timer_Tick;
+            Closed += (s, e) => timer.Stop();
             timer.Start();
         }
 
@@ -348,8 +350,8 @@ namespace SnippetStore
 
             RichTextObjectManagement listCreator = new RichTextObjectManagement();
 
-            // The casts throw if no font is selected or the size is null.
-            newSnippetCodeBox = listCreator.CreateListParagraph(newSnippetCodeBox, (System.Windows.Media.FontFamily)AddNewSnipFontFamilyList.SelectedItem, (double)AddNewSnipFontSize.Value);
+            // No font selected throws; an empty size box takes the editor's size.
+            newSnippetCodeBox = listCreator.CreateListParagraph(newSnippetCodeBox, (System.Windows.Media.FontFamily)AddNewSnipFontFamilyList.SelectedItem, AddNewSnipFontSize.Value ?? newSnippetCodeBox.FontSize);
         }
 
         private void colorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
@@ -439,9 +441,10 @@ namespace SnippetStore
             var brush = colorObj as SolidColorBrush;
             var selectedFontColor = (brush != null) ? brush.Color : (Color?)null;
 
-            // The toolbar is only synced when both the font and the size are known. The catch
+            // The toolbar is only synced when both the font and the size are known and nothing is
+            // selected, since its change handlers apply the values to the selection. The catch
             // falls back to fixed defaults if setting a control value throws.
-            if (fontName != null && selectedFontSize != null)
+            if (fontName != null && selectedFontSize != null && newSnippetCodeBox.Selection.IsEmpty)
             {
                 try
                 {
@@ -462,12 +465,13 @@ namespace SnippetStore
         private void ChangeFontSize()
         {
 
-            // An empty selection is skipped, so changing the size with only a caret does not
-            // affect text typed afterwards. Spinned and ValueChanged can both fire for one spin,
-            // which applies the same value twice.
+            // An empty selection or size box is skipped, so changing the size with only a caret
+            // does not affect text typed afterwards. Spinned and ValueChanged can both fire for one
+            // spin, which applies the same value twice.
             if (newSnippetCodeBox != null &&
                 newSnippetCodeBox.Selection != null &&
-                !newSnippetCodeBox.Selection.IsEmpty)
+                !newSnippetCodeBox.Selection.IsEmpty &&
+                AddNewSnipFontSize.Value != null)
             {
 
                 newSnippetCodeBox.Selection.ApplyPropertyValue(Block.FontSizeProperty, Convert.ToDouble(AddNewSnipFontSize.Value));
@@ -487,7 +491,7 @@ namespace SnippetStore
         {
             RichTextObjectManagement hlinkCreator = new RichTextObjectManagement();
 
-            newSnippetCodeBox = hlinkCreator.CreateHiperlinkParagraph(newSnippetCodeBox, (System.Windows.Media.FontFamily)AddNewSnipFontFamilyList.SelectedItem, (double)AddNewSnipFontSize.Value);
+            newSnippetCodeBox = hlinkCreator.CreateHiperlinkParagraph(newSnippetCodeBox, (System.Windows.Media.FontFamily)AddNewSnipFontFamilyList.SelectedItem, AddNewSnipFontSize.Value ?? newSnippetCodeBox.FontSize);
         }
     }
 }

@@ -103,9 +103,8 @@ namespace SnippetStore.CatalogViewModel
                     snippet.Size = snippet.SnipCode.Length;
                     snippet.SizeUncompressed = uncompressed.Length;
                     // Share of space saved. A Size of 300 and an uncompressed length of 1000 give
-                    // 0.7. An uncompressed length of 0 throws DivideByZeroException, which ends
-                    // the loop in the catch.
-                    snippet.CompRatio = 1M - ((decimal)snippet.Size / (decimal)snippet.SizeUncompressed);
+                    // 0.7. An uncompressed length of 0 gives 0.
+                    snippet.CompRatio = snippet.SizeUncompressed == 0 ? 0M : 1M - ((decimal)snippet.Size / (decimal)snippet.SizeUncompressed);
                     // Fractional days, so 36 hours gives 1.5.
                     snippet.Age = (now - snippet.SnipCreatedDate).TotalDays;
                 }

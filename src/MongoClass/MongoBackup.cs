@@ -28,22 +28,22 @@ namespace SnippetStore.MongoClass
         /// </summary>
         public static async void SaveLocalDataToBson(string fileName)
         {
-            var client = new MongoClient(RegistryManagement.ReadStringRegistryKey("MongoConStringLocal"));
-            var database = client.GetDatabase("SnippetStore-wpf-comp");
-
-            var collectionSnippets = database.GetCollection<SnippetDatabase>("SnippetStore-wpf-comp");
-            var dataSnippets = collectionSnippets.Find(Builders<SnippetDatabase>.Filter.Empty).ToList();
-
-            var collectionLanguages = database.GetCollection<Languages>("Languages");
-            var dataLanguages = collectionLanguages.Find(Builders<Languages>.Filter.Empty).ToList();
-
-            string baseBackupLocation = RegistryManagement.ReadStringRegistryKey("BackupLocation");
-
-            var backupLanguage = $"{baseBackupLocation}\\languages-{fileName}";
-            var backupLocation = $"{baseBackupLocation}\\snippets-{fileName}";
-
             try
             {
+                var client = new MongoClient(RegistryManagement.ReadStringRegistryKey("MongoConStringLocal"));
+                var database = client.GetDatabase("SnippetStore-wpf-comp");
+
+                var collectionSnippets = database.GetCollection<SnippetDatabase>("SnippetStore-wpf-comp");
+                var dataSnippets = collectionSnippets.Find(Builders<SnippetDatabase>.Filter.Empty).ToList();
+
+                var collectionLanguages = database.GetCollection<Languages>("Languages");
+                var dataLanguages = collectionLanguages.Find(Builders<Languages>.Filter.Empty).ToList();
+
+                string baseBackupLocation = RegistryManagement.ReadStringRegistryKey("BackupLocation");
+
+                var backupLanguage = $"{baseBackupLocation}\\languages-{fileName}";
+                var backupLocation = $"{baseBackupLocation}\\snippets-{fileName}";
+
                 using (var fileStream = File.Create(backupLocation))
                 {
                     // Documents are written back to back with no separator. Each BSON document
@@ -80,12 +80,6 @@ namespace SnippetStore.MongoClass
         /// </summary>
         public static async Task LoadLocalDataToBson(string fileName)
         {
-            var client = new MongoClient(RegistryManagement.ReadStringRegistryKey("MongoConStringLocal"));
-            var database = client.GetDatabase("SnippetStore-wpf-comp");
-
-            var snippetsCollection = database.GetCollection<BsonDocument>("SnippetStore-wpf-comp");
-            var languagesCollection = database.GetCollection<BsonDocument>("Languages");
-
             List<BsonDocument> documents = new List<BsonDocument>();
 
             try
@@ -113,6 +107,12 @@ namespace SnippetStore.MongoClass
             //check if is not an database and if is included proper fieldss 
             try
             {
+                var client = new MongoClient(RegistryManagement.ReadStringRegistryKey("MongoConStringLocal"));
+                var database = client.GetDatabase("SnippetStore-wpf-comp");
+
+                var snippetsCollection = database.GetCollection<BsonDocument>("SnippetStore-wpf-comp");
+                var languagesCollection = database.GetCollection<BsonDocument>("Languages");
+
                 // Only the first document's field names decide the file type. The rest are
                 // inserted unchecked.
                 List<string> dataFieldNames = documents.Count() > 0 ? documents[0].Names.ToList() : new List<string>();
