@@ -38,10 +38,8 @@ class RegistryManagement
 
                 object value = key.GetValue(registryKey);
                 if (value != null)
-                {                    
-                    string? s = value.ToString();
-                    s = s ?? null;
-                    registryvalue = s;
+                {
+                    registryvalue = value.ToString();
                 }
             }
         }
@@ -79,9 +77,9 @@ class RegistryManagement
         if (key != null)
         {
             // Read values from the "EmbeddedFontSettings" subkey
-            colorValue.r = (int?)(key.GetValue("CodeBoxRed", (int?)255));
-            colorValue.g = (int?)(key.GetValue("CodeBoxGreen", (int?)255));
-            colorValue.b = (int?)(key.GetValue("CodeBoxBlue", (int?)255));
+            colorValue.r = (int?)(key.GetValue("CodeBoxRed", 255));
+            colorValue.g = (int?)(key.GetValue("CodeBoxGreen", 255));
+            colorValue.b = (int?)(key.GetValue("CodeBoxBlue", 255));
 
             key.Close();
 
@@ -117,9 +115,8 @@ class RegistryManagement
         {
             // Read values from the "EmbeddedFontSettings" subkey
             string? fontFamily = key.GetValue("FontFamily", "Arial").ToString();
-            double fontSize;
             // A missing or unparsable size falls back to 12.
-            fontSize = double.TryParse(key.GetValue("FontSize", "12").ToString(), out double s) ? s : 12.0;
+            double fontSize = double.TryParse(key.GetValue("FontSize", "12").ToString(), out double s) ? s : 12.0;
             key.Close();
             return (fontFamily, fontSize);
         }
@@ -150,8 +147,7 @@ class RegistryManagement
        {
             // Read values from the "FontSettings" subkey
             string? fontFamily = key.GetValue("FontFamily", "Arial").ToString();
-            double fontSize;
-            fontSize = double.TryParse(key.GetValue("FontSize", "12").ToString(), out double s) ? s : 12.0;
+            double fontSize = double.TryParse(key.GetValue("FontSize", "12").ToString(), out double s) ? s : 12.0;
             key.Close();
             return (fontFamily, fontSize);
        }
