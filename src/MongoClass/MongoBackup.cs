@@ -173,18 +173,18 @@ namespace SnippetStore.MongoClass
 
             var firstField = "_id";
             var secondField = "Programming language";
-            var threeField = "Snippet name";
-            var fourField = "Keywords";
-            var fiveField = "Short description";
-            var sixField = "Code snippet";
-            var sevenField = "Issue date";
-            var eightField = "Number of view";
+            var thirdField = "Snippet name";
+            var fourthField = "Keywords";
+            var fifthField = "Short description";
+            var sixthField = "Code snippet";
+            var seventhField = "Issue date";
+            var eighthField = "Number of view";
 
             if (dataFieldNames.Count() == 8 && dataFieldNames.Contains(firstField) &&
-                dataFieldNames.Contains(secondField) && dataFieldNames.Contains(threeField) &&
-                dataFieldNames.Contains(fourField) && dataFieldNames.Contains(fiveField) &&
-                dataFieldNames.Contains(sixField) && dataFieldNames.Contains(sevenField) &&
-                dataFieldNames.Contains(eightField))
+                dataFieldNames.Contains(secondField) && dataFieldNames.Contains(thirdField) &&
+                dataFieldNames.Contains(fourthField) && dataFieldNames.Contains(fifthField) &&
+                dataFieldNames.Contains(sixthField) && dataFieldNames.Contains(seventhField) &&
+                dataFieldNames.Contains(eighthField))
             {
                 isSnippetDatabase = true;
             }
