@@ -137,10 +137,10 @@ namespace SnippetStore
             MongoLanguage mongoLanguage = new MongoLanguage(conMgmnt.GetCollection<Languages>("Languages"));
             var listFromDb = await mongoLanguage.GetLanguagesAsync();
             NewSnippetLanguage.Items.Clear();
-            foreach (string contact in listFromDb)
+            foreach (string language in listFromDb)
             {
-                if (contact != null)
-                    NewSnippetLanguage.Items.Add(contact);
+                if (language != null)
+                    NewSnippetLanguage.Items.Add(language);
             }
 
 
@@ -390,7 +390,7 @@ namespace SnippetStore
         {
             if (newSnippetCodeBox.Selection != null)
             {
-                TextRange selection = (TextRange)newSnippetCodeBox.Selection;
+                TextRange selection = newSnippetCodeBox.Selection;
 
                 selection.ApplyPropertyValue(Block.FontStyleProperty, FontStyles.Normal);
                 selection.ApplyPropertyValue(Block.FontWeightProperty, FontWeights.Normal);
